@@ -10,8 +10,13 @@ namespace TrollingFishing.Example
 {
     public static class Program
     {
-        public static void Main()
+        public static void Main(string[] args)
         {
+            if (args.Contains("--path-of-valheiman"))
+            {
+                // The other plug-in loads before this one, as the loader would load it.
+                Load(typeof(PassiveTree.PathOfValheimanPlugin));
+            }
             Load(typeof(TrollingFishingPlugin));
             Player player = new Player();
             Player.m_localPlayer = player;

@@ -31,9 +31,14 @@ namespace TrollingFishing.Tests
             return Program.Item("Fishing bait", "fishingbait", stack);
         }
 
+        internal static ItemDrop.ItemData Rod()
+        {
+            return Program.Item("Fishing rod", "fishingbait", 1);
+        }
+
         internal static List<FishingFloat> CastRod(Player player)
         {
-            return Program.Cast(player, Program.Item("Fishing rod", "fishingbait", 1));
+            return Program.Cast(player, Rod());
         }
     }
 }
