@@ -37,11 +37,10 @@ namespace TrollingFishing.Example
         /// <summary>
         /// Creates the plug-in and sends it Awake, as the loader and Unity do.
         /// </summary>
-        public static BaseUnityPlugin Load(Type type)
+        public static void Load(Type type)
         {
             BaseUnityPlugin plugin = (BaseUnityPlugin)Activator.CreateInstance(type);
             type.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(plugin, null);
-            return plugin;
         }
 
         public static ItemDrop.ItemData Item(string name, string ammoType, int stack)
